@@ -1,0 +1,8 @@
+namespace FenneTec.Runtime.AtomicProcessing;
+
+/// <summary>
+/// Where destinations are configured.
+/// </summary>
+public class RoutingConfiguration
+{
+}
