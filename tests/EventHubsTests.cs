@@ -1,3 +1,5 @@
+using System.Text;
+using Azure.Messaging.EventHubs;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -39,5 +41,57 @@ public class EventHubsTests
         Assert.Equal([1, 4, 3, 1, 4, 3], Enumerable.Range(0, 6).Select(_ => pool.Get()));
         Assert.Equal(0, new CircularPool<int>(0, () => 7, item => true).Get());
         Assert.Equal(7, new CircularPool<int>(0, () => 7, item => true, true).Get());
+    }
+
+    [Fact]
+    public async Task SendsEachCallToTheNextPartition()
+    {
+        var hub = new EventHubsStandIn("hub", 3, 5681);
+        var sender = Sender("hub", 5681, out var destination);
+
+        await sender.SendAsync(destination, [Operation("a"), Operation("b")], new AtomicContext());
+        await sender.SendAsync(destination, [Operation("c")], new AtomicContext());
+
+        Assert.Equal(["0 a A", "0 b B", "1 c C"], Received(hub));
+    }
+
+    [Fact]
+    public async Task EqualDestinationsShareTheRotationAndOthersAreIgnored()
+    {
+        var hub = new EventHubsStandIn("hub", 3, 5682);
+        var sender = Sender("hub", 5682, out var destination);
+
+        await sender.SendAsync(destination, [Operation("a")], new AtomicContext());
+        await sender.SendAsync(new EventHubDestination("hub", ConnectionString(5682)), [Operation("b")], new AtomicContext());
+        await sender.SendAsync(new OtherDestination(), [Operation("c")], new AtomicContext());
+
+        Assert.Equal(["0 a A", "1 b B"], Received(hub));
+    }
+
+    [Fact]
+    public async Task SendingToAnUnknownHubThrows()
+    {
+        new EventHubsStandIn("hub", 3, 5683);
+        var sender = Sender("other", 5683, out var destination);
+
+        await Assert.ThrowsAsync<EventHubsException>(() => sender.SendAsync(destination, [Operation("a")], new AtomicContext()));
+    }
+
+    static string ConnectionString(int port) => $"Endpoint=sb://127.0.0.1:{port};SharedAccessKeyName=local;SharedAccessKey=local;UseDevelopmentEmulator=true";
+
+    static ISendMessagesTo<EventHubDestination> Sender(string hub, int port, out IDestination destination)
+    {
+        var configuration = new ImmediateDispatchingPipelineConfiguration(new ServiceCollection()).EnableEventHubs();
+        destination = new ImmediateDispatchingPipelineConfigurationExtensionPoint(configuration).EventHub(hub, ConnectionString(port));
+
+        return configuration.ServiceCollection.BuildServiceProvider().GetRequiredService<ISendMessagesTo<EventHubDestination>>();
+    }
+
+    static RoutingOperation Operation(string body) => new(new Message(Encoding.UTF8.GetBytes(body)), new Dictionary<string, string> { ["upper"] = body.ToUpper() });
+
+    static IEnumerable<string> Received(EventHubsStandIn hub) => hub.Events.Select(e => $"{e.PartitionId} {Encoding.UTF8.GetString(e.Body)} {e.Properties["upper"]}");
+
+    class OtherDestination : IDestination
+    {
     }
 }
