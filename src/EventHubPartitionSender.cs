@@ -24,7 +24,7 @@ internal class EventHubPartitionSender
 
     internal async Task InitializeAsync()
     {
-        var ingressClient = new EventHubProducerClient(_connectionString, _path);
+        await using var ingressClient = new EventHubProducerClient(_connectionString, _path);
         var partitionIds = await ingressClient.GetPartitionIdsAsync();
 
         var partitionIndex = 0;

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 class EventHubSender : ISendMessagesTo<EventHubDestination>
 {
-    readonly ThreadSafeConcurrentDictionary<int, Task<EventHubPartitionSender>> _senders = new();
+    readonly ThreadSafeConcurrentDictionary<EventHubDestination, Task<EventHubPartitionSender>> _senders = new();
 
     public async Task SendAsync(IDestination destination, IEnumerable<RoutingOperation> routingOperations, AtomicContext AtomicContext)
     {
@@ -16,15 +16,22 @@ class EventHubSender : ISendMessagesTo<EventHubDestination>
             return;
         }
         
-        // Destinations that compare equal share one sender; the key is the hash code alone.
-        var key = hubDestination.GetHashCode();
+        // Destinations that compare equal share one sender; the key is the destination itself.
+        var key = hubDestination;
 
-        // Initialisation runs once per key; the cached task, including a faulted one, is reused by
-        // every later send.
+        // Initialisation runs once per key; a failed one is dropped, so the next send tries again.
         var sender = _senders.GetOrAdd(key, async h =>
         {
             var s = new EventHubPartitionSender(hubDestination.Path, hubDestination.Connectionstring);
-            await s.InitializeAsync();
+            try
+            {
+                await s.InitializeAsync();
+            }
+            catch
+            {
+                _senders.TryRemove(h);
+                throw;
+            }
 
             return s;
         });

@@ -21,4 +21,9 @@ class ThreadSafeConcurrentDictionary<TKey, TValue>
     {
         return this.concurrentDictionary.GetOrAdd(key, k => new Lazy<TValue>(() => valueFactory(k), LazyThreadSafetyMode.ExecutionAndPublication)).Value;
     }
+
+    public bool TryRemove(TKey key)
+    {
+        return this.concurrentDictionary.TryRemove(key, out _);
+    }
 }

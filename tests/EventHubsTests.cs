@@ -64,17 +64,25 @@ public class EventHubsTests
         await sender.SendAsync(destination, [Operation("a")], new AtomicContext());
         await sender.SendAsync(new EventHubDestination("hub", ConnectionString(5682)), [Operation("b")], new AtomicContext());
         await sender.SendAsync(new OtherDestination(), [Operation("c")], new AtomicContext());
+        // Swapped fields give the same hash, yet a different destination, whose connection string is not one.
+        await Assert.ThrowsAsync<FormatException>(() => sender.SendAsync(new EventHubDestination(ConnectionString(5682), "hub"), [Operation("d")], new AtomicContext()));
 
         Assert.Equal(["0 a A", "1 b B"], Received(hub));
     }
 
     [Fact]
-    public async Task SendingToAnUnknownHubThrows()
+    public async Task SendingToAnUnknownHubThrowsAndTheNextSendTriesAgain()
     {
-        new EventHubsStandIn("hub", 3, 5683);
-        var sender = Sender("other", 5683, out var destination);
+        var sender = Sender("hub", 5683, out var destination);
+        using (new EventHubsStandIn("other", 3, 5683))
+        {
+            await Assert.ThrowsAsync<EventHubsException>(() => sender.SendAsync(destination, [Operation("a")], new AtomicContext()));
+        }
+        var hub = new EventHubsStandIn("hub", 3, 5683);
 
-        await Assert.ThrowsAsync<EventHubsException>(() => sender.SendAsync(destination, [Operation("a")], new AtomicContext()));
+        await sender.SendAsync(destination, [Operation("b")], new AtomicContext());
+
+        Assert.Equal(["0 b B"], Received(hub));
     }
 
     static string ConnectionString(int port) => $"Endpoint=sb://127.0.0.1:{port};SharedAccessKeyName=local;SharedAccessKey=local;UseDevelopmentEmulator=true";

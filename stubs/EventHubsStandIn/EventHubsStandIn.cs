@@ -13,9 +13,10 @@ Thread.Sleep(Timeout.Infinite);
 
 public record ReceivedEvent(string PartitionId, byte[] Body, Map Properties);
 
-public class EventHubsStandIn : ILinkProcessor
+public class EventHubsStandIn : ILinkProcessor, IDisposable
 {
     readonly string _hub;
+    readonly ContainerHost _host;
     readonly string[] _partitionIds;
 
     public ConcurrentQueue<ReceivedEvent> Events { get; } = new();
@@ -24,12 +25,12 @@ public class EventHubsStandIn : ILinkProcessor
     {
         _hub = hub;
         _partitionIds = Enumerable.Range(0, partitions).Select(i => i.ToString()).ToArray();
-        var host = new ContainerHost(new Address($"amqp://127.0.0.1:{port}"));
-        host.Listeners[0].SASL.EnableMechanism("MSSBCBS", new TokenSaslProfile());
-        host.RegisterRequestProcessor("$management", new RequestProcessor(ReadHub));
-        host.RegisterRequestProcessor("$cbs", new RequestProcessor(_ => new Message { ApplicationProperties = Status(202) }));
-        host.RegisterLinkProcessor(this);
-        host.Open();
+        _host = new ContainerHost(new Address($"amqp://127.0.0.1:{port}"));
+        _host.Listeners[0].SASL.EnableMechanism("MSSBCBS", new TokenSaslProfile());
+        _host.RegisterRequestProcessor("$management", new RequestProcessor(ReadHub));
+        _host.RegisterRequestProcessor("$cbs", new RequestProcessor(_ => new Message { ApplicationProperties = Status(202) }));
+        _host.RegisterLinkProcessor(this);
+        _host.Open();
         Console.WriteLine($"Event hub '{hub}' with {partitions} partitions on 127.0.0.1:{port}");
     }
 
@@ -43,6 +44,8 @@ public class EventHubsStandIn : ILinkProcessor
             ["partition_count"] = _partitionIds.Length,
             ["partition_ids"] = _partitionIds,
         }) { ApplicationProperties = Status(200) };
+
+    public void Dispose() => _host.Close();
 
     static ApplicationProperties Status(int code) => new() { ["status-code"] = code, ["status-description"] = $"status-code: {code}" };
 
