@@ -49,7 +49,7 @@ internal class EventHubPartitionSender
     /// <summary>
     /// InitializeAsync must complete first, otherwise the pool is not yet assigned.
     /// </summary>
-    internal Task SendAsync(IEnumerable<RoutingOperation> messages, AtomicContext AtomicContext)
+    internal Task SendAsync(IEnumerable<RoutingOperation> messages, AtomicContext atomicContext)
     {
         var eventData = messages.Select(m => ToEventData(m.Message.Body, m.Headers)).ToArray();
 

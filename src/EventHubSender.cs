@@ -9,7 +9,7 @@ class EventHubSender : ISendMessagesTo<EventHubDestination>
 {
     readonly ThreadSafeConcurrentDictionary<EventHubDestination, Task<EventHubPartitionSender>> _senders = new();
 
-    public async Task SendAsync(IDestination destination, IEnumerable<RoutingOperation> routingOperations, AtomicContext AtomicContext)
+    public async Task SendAsync(IDestination destination, IEnumerable<RoutingOperation> routingOperations, AtomicContext atomicContext)
     {
         if (destination is not EventHubDestination hubDestination)
         {
@@ -36,6 +36,6 @@ class EventHubSender : ISendMessagesTo<EventHubDestination>
             return s;
         });
 
-        await (await sender).SendAsync(routingOperations, AtomicContext).ConfigureAwait(false);
+        await (await sender).SendAsync(routingOperations, atomicContext).ConfigureAwait(false);
     }
 }

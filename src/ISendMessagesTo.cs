@@ -8,5 +8,5 @@ namespace FenneTec.Runtime.AtomicProcessing;
 /// </summary>
 public interface ISendMessagesTo<TDestination>
 {
-    Task SendAsync(IDestination destination, IEnumerable<RoutingOperation> routingOperations, AtomicContext AtomicContext);
+    Task SendAsync(IDestination destination, IEnumerable<RoutingOperation> routingOperations, AtomicContext atomicContext);
 }
