@@ -55,10 +55,10 @@ namespace FenneTec.Runtime.AtomicProcessing
         /// <inheritdoc/>
         public override int GetHashCode()
         {
-            int hashname = Path == null ? 0 : Path.GetHashCode();
-            int hashvalue = Connectionstring == null ? 0 : Connectionstring.GetHashCode();
+            int pathHash = Path == null ? 0 : Path.GetHashCode();
+            int connectionstringHash = Connectionstring == null ? 0 : Connectionstring.GetHashCode();
             // Null fields hash as 0, so equal destinations always produce equal hashes.
-            return hashname ^ hashvalue;
+            return pathHash ^ connectionstringHash;
         }
     }
 }
