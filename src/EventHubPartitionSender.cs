@@ -58,14 +58,14 @@ internal class EventHubPartitionSender
         return sender.SendAsync(eventData, new SendEventOptions() { PartitionId = partitionId });
     }
 
-    static EventData ToEventData(ReadOnlyMemory<byte> body, System.Collections.Generic.IDictionary<string, string> headers)
+    static EventData ToEventData(ReadOnlyMemory<byte> body, IDictionary<string, string> headers)
     {
-        var body2 = new EventData(body);
+        var eventData = new EventData(body);
         foreach (var item in headers)
         {
             // Add throws if an event property with the same key is already present.
-            body2.Properties.Add(item.Key, item.Value);
+            eventData.Properties.Add(item.Key, item.Value);
         }
-        return body2;
+        return eventData;
     }
 }
