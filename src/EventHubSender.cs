@@ -17,10 +17,8 @@ class EventHubSender : ISendMessagesTo<EventHubDestination>
         }
         
         // Destinations that compare equal share one sender; the key is the destination itself.
-        var key = hubDestination;
-
         // Initialisation runs once per key; a failed one is dropped, so the next send tries again.
-        var sender = _senders.GetOrAdd(key, async h =>
+        var sender = _senders.GetOrAdd(hubDestination, async h =>
         {
             var s = new EventHubPartitionSender(hubDestination.Path, hubDestination.Connectionstring);
             try
